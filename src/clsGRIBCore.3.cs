@@ -552,9 +552,9 @@ namespace Grib2Tools
                     else
                         aOutCSVFile = aOutCSVPath.Trim() + "\\" + gGrib_DateYYYYJT.Trim() + "_" + string.Format("{0:###0.######0}", gIdo_XYData[i]).Replace(".", "_").Trim() + ".CSV";
 
-                    // An existing file gets only the data line. The two header lines are written
-                    // only when the file is first created.
-                    if (File.Exists(aOutCSVFile) == true)
+                    // An existing file gets only the data line, unless this is the first write of
+                    // a new run (aFlg false), which writes it anew with its two header lines.
+                    if (File.Exists(aOutCSVFile) == true && aFlg == true)
                     {
                         aSB3 = new StringBuilder();
                         aSB3.Append(aFileTime);
@@ -563,9 +563,6 @@ namespace Grib2Tools
                             aSB3.Append("," + gGrib_Data[i, j].ToString().Trim());
                         }
 
-                        // The aFlg value decides whether this line is appended or truncates the
-                        // file. A file that is truncated ends up holding just the data line, with
-                        // no header.
                         using (StreamWriter sw = new StreamWriter(aOutCSVFile, aFlg, Encoding.Default))
                         {
                             sw.WriteLine(aSB3.ToString());
@@ -1013,12 +1010,10 @@ namespace Grib2Tools
                         aOutCSVFile = aOutCSVPath1.Trim() + "\\" + gGrib_DateYYYYJT.Trim() + "_" + string.Format("{0:###0.######0}", gIdo_XYData[i]).Replace(".", "_").Trim() + ".CSV";
 
                     //ストリームライタが繰り返し書込みをするように処理-------------------
-                    if (File.Exists(aOutCSVFile) == false)
-                        aFlg1 = false;
-                    // aFlg1 is set to false once any row's file is missing and stays false for the
-                    // rows after it. Those later rows are then written with headers and truncate
-                    // their own files, even if those files already exist.
-                    if (aFlg1 == true)
+                    // An existing file gets only the data line, unless this is the first write of
+                    // a new run (aFlg1 false); a missing one is written with its header lines.
+                    Boolean aFlg2 = aFlg1 && File.Exists(aOutCSVFile);
+                    if (aFlg2 == true)
                     {
                         aSB3 = new StringBuilder();
                         aSB3.Append(aFileTime);

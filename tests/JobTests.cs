@@ -22,6 +22,9 @@ namespace Grib2Tools.Tests
             clsGRIBCore.gEXEC_Stop_Flag = false;
             clsGRIBCore.FILE_WTITE_APPEND_FLAG = 0;
             clsGRIBCore.ERROR_CODE = 0;
+            // The readers' bounds: 0 takes the whole grid.
+            foreach (var f in typeof(clsGRIBCore).GetFields().Where(f => f.Name.StartsWith("Core_Read_GRIB2_DataFile") && f.FieldType == typeof(double)))
+                f.SetValue(null, 0.0);
         }
 
         // The local reference time of the test files, as the writers name folders and files.
@@ -82,10 +85,6 @@ namespace Grib2Tools.Tests
             clsGRIBCore.Core_Read_GRIB2_DataFileTMIDO_InFileCore = TwoProductFile();
             clsGRIBCore.Core_Read_GRIB2_DataFileTMIDO_OutFileCore = Path.Combine(mDir, "all", "out.csv");
             clsGRIBCore.Core_Read_GRIB2_DataFileTMIDO_SkipCntCore = 1;
-            clsGRIBCore.Core_Read_GRIB2_DataFileTMIDO_Ido_Start = 0;
-            clsGRIBCore.Core_Read_GRIB2_DataFileTMIDO_Ido_End = 0;
-            clsGRIBCore.Core_Read_GRIB2_DataFileTMIDO_Keido_Start = 0;
-            clsGRIBCore.Core_Read_GRIB2_DataFileTMIDO_Keido_End = 0;
             Assert.Equal(0, clsGRIBCore.Read_GRIB2_DataFileTMIDOCore());
             Assert.Equal(new[] { ",,36.0000000,36.0000000", ",,139.0000000,140.0000000", Line(BaseUtc) + ",0.1,0.2", Line(BaseUtc) + ",1.1,1.2" },
                          Read(mDir, "all", Year, Year + "_36_0000000.CSV"));
