@@ -12,8 +12,6 @@ namespace Grib2Tools.Tests
     /// </summary>
     public class GridTests : GribTestBase
     {
-        private readonly string mDir = NewDir();
-
         private static byte[] Product(int aForecast, int aValues)
         {
             return Sec4(0, 0, 1, aForecast).Concat(Data(Enumerable.Range(1, aValues).ToArray())).ToArray();

@@ -11,8 +11,10 @@ namespace Grib2Tools.Tests
     /// <summary>
     /// Resets the library's shared state before each test.
     /// </summary>
-    public abstract class GribTestBase
+    public abstract class GribTestBase : IDisposable
     {
+        protected readonly string mDir = NewDir();
+
         protected GribTestBase()
         {
             clsGrib2Control.GRIB2_CloseFile();
@@ -25,6 +27,12 @@ namespace Grib2Tools.Tests
             // The readers' bounds: 0 takes the whole grid.
             foreach (var f in typeof(clsGRIBCore).GetFields().Where(f => f.Name.StartsWith("Core_Read_GRIB2_DataFile") && f.FieldType == typeof(double)))
                 f.SetValue(null, 0.0);
+        }
+
+        public void Dispose()
+        {
+            clsGrib2Control.GRIB2_CloseFile();
+            Directory.Delete(mDir, true);
         }
 
         // The local reference time of the test files, as the writers name folders and files.
@@ -50,8 +58,6 @@ namespace Grib2Tools.Tests
     /// </summary>
     public class JobTests : GribTestBase
     {
-        private readonly string mDir = NewDir();
-
         private string TwoProductFile()
         {
             string wFile = Write(mDir, "in.grib2", TwoProducts());

@@ -12,8 +12,6 @@ namespace Grib2Tools.Tests
     /// </summary>
     public class SectionTests : GribTestBase
     {
-        private readonly string mDir = NewDir();
-
         [Fact]
         public void Section1_ReadsFieldsAndLocalTime_AndRefusesAnotherSection()
         {

@@ -11,8 +11,6 @@ namespace Grib2Tools.Tests
     /// </summary>
     public class WriterTests : GribTestBase
     {
-        private readonly string mDir = NewDir();
-
         // Tokyo Station inside a mesh, a point on mesh lines, and 35.05 N, where 1.5 x 35.05
         // falls just short of 52.575 in floating point.
         [Theory]
