@@ -27,14 +27,21 @@ namespace Grib2Tools
             string[] wKeido = wLines[1].Split(',');
             string wName = Path.GetFileNameWithoutExtension(aInCSVFile);
 
+            // The data lines dated on or after aStartDate, split once for all columns.
+            List<string[]> wRows = new List<string[]>();
+            for (int n = 2; n < wLines.Length; n++)
+            {
+                string[] wCells = wLines[n].Split(',');
+                if (string.CompareOrdinal(wCells[0].Replace("/", ""), aStartDate) < 0) continue;
+                wRows.Add(wCells);
+            }
+
             for (int c = 2; c < wKeido.Length; c++)
             {
                 List<string> wTimes = new List<string>();
-                for (int n = 2; n < wLines.Length; n++)
+                foreach (string[] wCells in wRows)
                 {
-                    string[] wCells = wLines[n].Split(',');
                     if (wCells.Length <= c) continue;
-                    if (string.CompareOrdinal(wCells[0].Replace("/", ""), aStartDate) < 0) continue;
                     wTimes.Add(wCells[0] + "," + wCells[1] + "," + wCells[c]);
                 }
 
