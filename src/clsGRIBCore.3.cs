@@ -270,9 +270,7 @@ namespace Grib2Tools
                 sb.Append("格子間隔," + string.Format("{0:###0.######0}", gIdo_Dt).Trim());
                 sb.Append(Environment.NewLine);
 
-                // The count written here is the full grid count gIdo_Cnt, not the number of rows
-                // jj actually written below.
-                sb.Append("格子数  ," + gIdo_Cnt.ToString().Trim());
+                sb.Append("格子数  ," + jj.ToString().Trim());
                 sb.Append(Environment.NewLine);
 
                 sb.Append("初期経度," + string.Format("{0:###0.######0}", gKeido_XYData[l]).Trim());
@@ -281,7 +279,7 @@ namespace Grib2Tools
                 sb.Append("格子間隔," + string.Format("{0:###0.######0}", gKeido_Dt).Trim());
                 sb.Append(Environment.NewLine);
 
-                sb.Append("格子数  ," + gKeido_Cnt.ToString().Trim());
+                sb.Append("格子数  ," + kk.ToString().Trim());
                 sb.Append(Environment.NewLine);
 
                 // This header row lists the longitude of each column from l to ii, after a blank

@@ -202,6 +202,7 @@ namespace Grib2Tools.Tests
 
             string[] wGrid = Read(mDir, DayDir, Stamp + "_02.CSV");
             Assert.Equal("初期緯度,36.0000000", wGrid[1]);
+            Assert.Equal(new[] { "格子数  ,2", "格子数  ,1" }, new[] { wGrid[3], wGrid[6] });
             Assert.Equal(new[] { ",140.0000000", "36.0000000,1.2", "35.5000000,1.4" }, wGrid.Skip(7));
             Assert.Equal(Stamp + "_02.CSV," + Local(BaseUtc.AddHours(3)).ToString("yyyy/MM/dd HH:mm:ss") + ",0,0,0,1,0", Read(mDir, ListFile).Single());
         }
