@@ -73,8 +73,9 @@ namespace Grib2Tools
 
             clsGrib2Control.GRIB2LOG_DATA.Append("[ SECTION 1 ]"); clsGrib2Control.GRIB2LOG_DATA.Append(Environment.NewLine);
 
-            // Bytes 1 to 4 are the section length. This value is stored and logged, but no check
-            // or skip uses it here.
+            // Bytes 1 to 4 are the section length. The reserved bytes after byte 21 are skipped
+            // by it at the end.
+            long wTop = raf.Position;
             Grib2Section1.DATA_1_4 = GribNumbers.int4(raf);
             Grib2Section1.DATA_5 = GribNumbers.int1(raf);
             // The section number is checked before the rest is read. On a mismatch the 5 bytes
@@ -103,12 +104,12 @@ namespace Grib2Tools
             // and the stream stays partway into the section.
             DATA_BASE_TIME = new DateTime(Grib2Section1.DATA_13_14,Grib2Section1.DATA_15,Grib2Section1.DATA_16,Grib2Section1.DATA_17,Grib2Section1.DATA_18,Grib2Section1.DATA_19,DateTimeKind.Utc);
             DATA_BASE_TIMESTR=DATA_BASE_TIME.ToString("yyyy/MM/dd HH:mm:ss");
-            // This converts to the machine's local time zone, whatever it is, even though the
-            // fields are named JAPAN. Example: UTC 2017/12/31 15:00:00 in a UTC+9 zone gives
-            // 2018/01/01 00:00:00, so the local day and year can differ from the UTC ones.
-            DATA_JAPAN_TIME = TimeZoneInfo.ConvertTimeFromUtc(DATA_BASE_TIME, TimeZoneInfo.Local);
+            // Japan standard time is UTC+9 all year, whatever the machine's time zone. Example:
+            // UTC 2017/12/31 15:00:00 gives 2018/01/01 00:00:00, so the Japan day and year can
+            // differ from the UTC ones.
+            DATA_JAPAN_TIME = DATA_BASE_TIME.AddHours(9);
             DATA_JAPAN_TIMESTR = DATA_JAPAN_TIME.ToString("yyyy/MM/dd HH:mm:ss");
-            // The split strings are taken from the local time, not the UTC time, and are
+            // The split strings are taken from the Japan time, not the UTC time, and are
             // zero-padded, e.g. "01" for January.
             DATA_JAPAN_YYYYSTR=DATA_JAPAN_TIME.ToString("yyyy");
             DATA_JAPAN_MMMMSTR=DATA_JAPAN_TIME.ToString("MM");
@@ -120,6 +121,7 @@ namespace Grib2Tools
             // moving any read shifts every value after it.
             Grib2Section1.DATA_20 = GribNumbers.int1(raf);
             Grib2Section1.DATA_21 = GribNumbers.int1(raf);
+            raf.Seek(wTop + Grib2Section1.DATA_1_4, SeekOrigin.Begin);
             if ( clsGrib2Control.GRIB2LOG_FLAG == true ) Output_Section1A_LogFile();
             return true;
         }
@@ -147,7 +149,7 @@ namespace Grib2Tools
             // before any successful read, the fields are 0 and new DateTime(0, ...) throws.
             DATA_BASE_TIME = new DateTime(Grib2Section1.DATA_13_14,Grib2Section1.DATA_15,Grib2Section1.DATA_16,Grib2Section1.DATA_17,Grib2Section1.DATA_18,Grib2Section1.DATA_19,DateTimeKind.Utc);
             DATA_BASE_TIMESTR=DATA_BASE_TIME.ToString("yyyy/MM/dd HH:mm:ss");
-            DATA_JAPAN_TIME = TimeZoneInfo.ConvertTimeFromUtc(DATA_BASE_TIME, TimeZoneInfo.Local);
+            DATA_JAPAN_TIME = DATA_BASE_TIME.AddHours(9);
             DATA_JAPAN_TIMESTR = DATA_JAPAN_TIME.ToString("yyyy/MM/dd HH:mm:ss");
             clsGrib2Control.GRIB2LOG_DATA.AppendFormat("     20    : {0}", Grib2Section1.DATA_20); clsGrib2Control.GRIB2LOG_DATA.Append(Environment.NewLine);
             clsGrib2Control.GRIB2LOG_DATA.AppendFormat("     21    : {0}", Grib2Section1.DATA_21); clsGrib2Control.GRIB2LOG_DATA.Append(Environment.NewLine);

@@ -17,8 +17,8 @@ namespace Grib2Tools
 
 		/// <summary>
 		/// Reads its inputs from static fields rather than parameters. Returns 0 on success, -1 or
-		/// -2 when time or header setup fails, and -1 (error 9120) or -9999 (error 9050) on an
-		/// exception.
+		/// -2 when time or header setup fails, -1 when the CSV write fails (the writer's
+		/// ERROR_CODE), and -1 (error 9120) or -9999 (error 9050) on an exception.
 		/// </summary>
 		public static int Read_GRIB2_DataFileTMKEIDOCore()
 		{
@@ -41,6 +41,19 @@ namespace Grib2Tools
 			// path, while a mixed case such as ".Csv" goes to the GRIB2 reader.
 			if (aInFile.IndexOf(".CSV") > 0 || aInFile.IndexOf(".csv") > 0)
 			{
+				// Both bounds equal to zero mean that no area was requested, so the full grid
+				// extent is used, by the index scan below as well.
+				if (aIdo_Start == 0 & aIdo_End == 0)
+				{
+					aIdo_Start = gIdo_Start;
+					aIdo_End = gIdo_End;
+				}
+				if (aKeido_Start == 0 & aKeido_End == 0)
+				{
+					aKeido_Start = gKeido_Start;
+					aKeido_End = gKeido_End;
+				}
+
 				try
 				{
 					aIDO_xIndex_No = new int[gIdo_Cnt];
@@ -130,28 +143,14 @@ namespace Grib2Tools
 					return -1;
 				}
 
-				// Both bounds equal to zero mean that no area was requested, so the full grid
-				// extent is used. The index scan above still ran with the zero values.
-				if (aIdo_Start == 0 & aIdo_End == 0)
-				{
-					aIdo_Start = gIdo_Start;
-					aIdo_End = gIdo_End;
-				}
-				if (aKeido_Start == 0 & aKeido_End == 0)
-				{
-					aKeido_Start = gKeido_Start;
-					aKeido_End = gKeido_End;
-				}
-
 				GRIB2_TM_KEIDO_ProcessDelegate GRIB2_Process = Write_GRIB2_DataTMKEIDO;
 				// Record index 0 is passed because a converted file is handled as a single record.
-				// A nonzero result throws outside the try block, so the caller gets the exception
-				// instead of an error code.
+				// A nonzero result is the writer's own -1, with its ERROR_CODE.
 				int wResult = GRIB2_Process(aOutFile, aIdo_Start, aKeido_Start, aIdo_End, aKeido_End, 0, times);
 
 				if (wResult != 0)
 				{
-					throw new System.NotSupportedException("Grib2 failed to find data of record");
+					return wResult;
 				}
 
 				System.GC.Collect();
@@ -378,12 +377,14 @@ namespace Grib2Tools
 							// for this record, then the conversion, and only then the write.
 							if (Make_Time_Data(ref gGRIB_TimeTable) != 0)
 							{
+								clsGrib2Control.GRIB2_CloseFile();
 								return -1;
 							}
 							// The skip count is wReadCnt - 1, which gives -1 for the first record.
 							Core_FileRead_GRIB2_HeaderData_SkipCnt = wReadCnt - 1;
 							if (FileRead_GRIB2_HeaderDataCore() != 0)
 							{
+								clsGrib2Control.GRIB2_CloseFile();
 								return -2;
 							}
 							Write_GRIB2_Convert_DataCore2();
@@ -426,6 +427,7 @@ namespace Grib2Tools
 				{
 					string wExMsg = ex.Message;
 					ERROR_CODE = 9050;
+					clsGrib2Control.GRIB2_CloseFile();
 					return -9999;
 				}
 			}
@@ -644,11 +646,13 @@ namespace Grib2Tools
 					{
 						if (Make_Time_Data(ref gGRIB_TimeTable) != 0)
 						{
+							clsGrib2Control.GRIB2_CloseFile();
 							return -1;
 						}
 						Core_FileRead_GRIB2_HeaderData_SkipCnt = wReadCnt - 1;
 						if (FileRead_GRIB2_HeaderDataCore() != 0)
 						{
+							clsGrib2Control.GRIB2_CloseFile();
 							return -2;
 						}
 						Write_GRIB2_Convert_DataCore2();
@@ -688,6 +692,7 @@ namespace Grib2Tools
 			{
 				string wExMsg = ex.Message;
 				ERROR_CODE = 9040;
+				clsGrib2Control.GRIB2_CloseFile();
 				return -9999;
 			}
 

@@ -160,7 +160,7 @@ namespace Grib2Tools
 
         /// <summary>
         /// Sets gGrib_DateTime to the product's valid time (section 1's reference time plus
-        /// section 4's forecast time) in local time, gGrib_JAPAN_FILE_DATETIME_STR to the local
+        /// section 4's forecast time) in Japan time, gGrib_JAPAN_FILE_DATETIME_STR to the Japan
         /// reference time, and stores the valid time in aTimeTable at the product's index.
         /// Returns 0; -1 with ERROR_CODE 9230 for a unit of time other than minute, hour or day.
         /// </summary>
@@ -182,8 +182,8 @@ namespace Grib2Tools
                     ERROR_CODE = 9230;
                     return -1;
             }
-            DateTime wLocalTime = TimeZoneInfo.ConvertTimeFromUtc(wValidTime, TimeZoneInfo.Local);
-            gGrib_DateTime = wLocalTime.ToString("yyyy/MM/dd HH:mm:ss");
+            DateTime wJapanTime = wValidTime.AddHours(9);
+            gGrib_DateTime = wJapanTime.ToString("yyyy/MM/dd HH:mm:ss");
             gGrib_JAPAN_FILE_DATETIME_STR = Grib2Section1.DATA_JAPAN_TIME.ToString("yyyyMMddHHmmss");
 
             int wIndex = clsGrib2Control.SECTION4_COUNTS - 1;
@@ -191,7 +191,7 @@ namespace Grib2Tools
             {
                 Array.Resize(ref aTimeTable, wIndex + 1);
             }
-            aTimeTable[wIndex] = wLocalTime;
+            aTimeTable[wIndex] = wJapanTime;
             return 0;
         }
 

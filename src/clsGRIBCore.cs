@@ -15,9 +15,9 @@ namespace Grib2Tools
         /// Reads one input file and writes the clipped grid through Write_GRIB2_DataTM, then writes
         /// the forecast time data through Write_GRIB2_DataTM_TIME. All inputs come from the
         /// Core_Read_GRIB2_DataFileTM_* fields, which must be set before the call. It returns 0 on
-        /// success. It returns -1 when the CSV index search fails (ERROR_CODE 9120) or when
-        /// Make_Time_Data fails. It returns -2 when the header read fails, and -9999 when the GRIB2
-        /// branch throws (ERROR_CODE 9030).
+        /// success. It returns -1 when the CSV index search fails (ERROR_CODE 9120), when a CSV
+        /// write fails (the writer's ERROR_CODE) or when Make_Time_Data fails. It returns -2 when
+        /// the header read fails, and -9999 when the GRIB2 branch throws (ERROR_CODE 9030).
         /// </summary>
         public static int Read_GRIB2_DataFileTMCore()
         {
@@ -38,6 +38,19 @@ namespace Grib2Tools
             // reader.
             if ((InFile.IndexOf(".CSV") > 0) || (InFile.IndexOf(".csv") > 0))
             {
+                // A start and end both equal to 0 means "no clip", and the whole grid range in
+                // gIdo_Start/gIdo_End is used instead, by the index scan as well. The same rule
+                // applies to longitude.
+                if ((Ido_Start == 0) && (Ido_End == 0))
+                {
+                    Ido_Start = gIdo_Start;
+                    Ido_End = gIdo_End;
+                }
+                if ((Keido_Start == 0) && (Keido_End == 0))
+                {
+                    Keido_Start = gKeido_Start;
+                    Keido_End = gKeido_End;
+                }
                 try
                 {
                     // This array is only used for its length, so that each loop runs at most
@@ -130,25 +143,13 @@ namespace Grib2Tools
                     ERROR_CODE = 9120;
                     return -1;
                 }
-                // A start and end both equal to 0 means "no clip", and the whole grid range in
-                // gIdo_Start/gIdo_End is used instead. The same rule applies to longitude below.
-                if ((Ido_Start == 0) && (Ido_End == 0))
-                {
-                    Ido_Start = gIdo_Start;
-                    Ido_End = gIdo_End;
-                }
-                if ((Keido_Start == 0) && (Keido_End == 0))
-                {
-                    Keido_Start = gKeido_Start;
-                    Keido_End = gKeido_End;
-                }
                 // call
                 GRIB2_TM_ProcessDelegate GRIB2_TM_ProcessEvent = new GRIB2_TM_ProcessDelegate(Write_GRIB2_DataTM);
                 // The CSV data is written as one record, numbered 0, with output turned on.
                 int lngReturn = GRIB2_TM_ProcessEvent(outFile, Ido_Start, Keido_Start, Ido_End, Keido_End, 0, flagSelectRecordOut);
                 if (lngReturn != 0)
                 {
-                    throw (new NotSupportedException("Grib2 failed to find data of record"));
+                    return lngReturn;
                 }
                 GC.Collect();
 
@@ -157,7 +158,7 @@ namespace Grib2Tools
                 int intRtn = GRIB2_TM_TIME_ProcessEvent(outFile, Ido_Start, Keido_Start, Ido_End, Keido_End, 0, 1);
                 if (intRtn != 0)
                 {
-                    throw (new NotSupportedException("Grib2 failed to find data of record"));
+                    return intRtn;
                 }
                 GC.Collect();
                 return intRtn;
@@ -410,6 +411,7 @@ namespace Grib2Tools
                             int rtnInt = Make_Time_Data(ref gGRIB_TimeTable);
                             if (rtnInt != 0)
                             {
+                                clsGrib2Control.GRIB2_CloseFile();
                                 return -1;
                             }
 
@@ -418,6 +420,7 @@ namespace Grib2Tools
                             Core_FileRead_GRIB2_HeaderData_SkipCnt = lcounts - 1;
                             if (FileRead_GRIB2_HeaderDataCore() != 0)
                             {
+                                clsGrib2Control.GRIB2_CloseFile();
                                 return -2;
                             }
                             Write_GRIB2_Convert_DataCore2();
@@ -475,6 +478,7 @@ namespace Grib2Tools
                     // returns leave the method before reaching this point.
                     string strErrMsg = ex.Message;
                     ERROR_CODE = 9030;
+                    clsGrib2Control.GRIB2_CloseFile();
                     return -9999;
                 }
             }
@@ -505,6 +509,17 @@ namespace Grib2Tools
             // path.
             if ((InFile.IndexOf(".CSV") > 0) || (InFile.IndexOf(".csv") > 0))
             {
+                // Zero for both bounds selects the full grid extent.
+                if ((Ido_Start == 0) && (Ido_End == 0))
+                {
+                    Ido_Start = gIdo_Start;
+                    Ido_End = gIdo_End;
+                }
+                if ((Keido_Start == 0) && (Keido_End == 0))
+                {
+                    Keido_Start = gKeido_Start;
+                    Keido_End = gKeido_End;
+                }
                 try
                 {
                     int[] a_ido = new int[gIdo_Cnt];
@@ -584,17 +599,6 @@ namespace Grib2Tools
                     ERROR_CODE = 9120;
                     return -1;
                 }
-                // Zero for both bounds selects the full grid extent.
-                if ((Ido_Start == 0) && (Ido_End == 0))
-                {
-                    Ido_Start = gIdo_Start;
-                    Ido_End = gIdo_End;
-                }
-                if ((Keido_Start == 0) && (Keido_End == 0))
-                {
-                    Keido_Start = gKeido_Start;
-                    Keido_End = gKeido_End;
-                }
                 // call
                 GRIB2_TM_IDO_ProcessDelegate GRIB2_TM_IDO_ProcessEvent = new GRIB2_TM_IDO_ProcessDelegate(Write_GRIB2_DataTMIDO);
                 // The CSV data goes out as record 0, and its return value becomes this method's
@@ -602,7 +606,7 @@ namespace Grib2Tools
                 int lngReturn = GRIB2_TM_IDO_ProcessEvent(outFile, Ido_Start, Keido_Start, Ido_End, Keido_End, 0, flagSelectRecordOut);
                 if (lngReturn != 0)
                 {
-                    throw (new NotSupportedException("Grib2 failed to find data of record"));
+                    return lngReturn;
                 }
                 GC.Collect();
                 return lngReturn;
@@ -841,6 +845,7 @@ namespace Grib2Tools
                             int rtnInt = Make_Time_Data(ref gGRIB_TimeTable);
                             if (rtnInt != 0)
                             {
+                                clsGrib2Control.GRIB2_CloseFile();
                                 return -1;
                             }
 
@@ -849,6 +854,7 @@ namespace Grib2Tools
                             Core_FileRead_GRIB2_HeaderData_SkipCnt = lcounts - 1;
                             if (FileRead_GRIB2_HeaderDataCore() != 0)
                             {
+                                clsGrib2Control.GRIB2_CloseFile();
                                 return -2;
                             }
                             Write_GRIB2_Convert_DataCore2();
@@ -886,6 +892,7 @@ namespace Grib2Tools
                 {
                     string strErrMsg = ex.Message;
                     ERROR_CODE = 9040;
+                    clsGrib2Control.GRIB2_CloseFile();
                     return -9999;
                 }
             }

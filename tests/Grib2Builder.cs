@@ -126,6 +126,6 @@ namespace Grib2Tools.Tests
             return new FileStream(aFile, FileMode.Open, FileAccess.Read);
         }
 
-        public static DateTime Local(DateTime aUtc) { return TimeZoneInfo.ConvertTimeFromUtc(aUtc, TimeZoneInfo.Local); }
+        public static DateTime Japan(DateTime aUtc) { return aUtc.AddHours(9); }
     }
 }

@@ -103,7 +103,7 @@ namespace Grib2Tools.Tests
         public void MakeTime_AddsTheForecastInItsUnit(int aUnit, int aForecast, int aMinutes)
         {
             Grib2Section1.DATA_BASE_TIME = BaseUtc;
-            Grib2Section1.DATA_JAPAN_TIME = Local(BaseUtc);
+            Grib2Section1.DATA_JAPAN_TIME = Japan(BaseUtc);
             Grib2Section4.DATA_18 = aUnit;
             Grib2Section4.DATA_19_22 = aForecast;
             clsGrib2Control.SECTION4_COUNTS = 3;
@@ -111,9 +111,9 @@ namespace Grib2Tools.Tests
 
             Assert.Equal(0, clsGRIBCore.Make_Time_Data(ref wTable));
 
-            DateTime wValid = Local(BaseUtc.AddMinutes(aMinutes));
+            DateTime wValid = Japan(BaseUtc.AddMinutes(aMinutes));
             Assert.Equal(wValid.ToString("yyyy/MM/dd HH:mm:ss"), clsGRIBCore.gGrib_DateTime);
-            Assert.Equal(Local(BaseUtc).ToString("yyyyMMddHHmmss"), clsGRIBCore.gGrib_JAPAN_FILE_DATETIME_STR);
+            Assert.Equal(Japan(BaseUtc).ToString("yyyyMMddHHmmss"), clsGRIBCore.gGrib_JAPAN_FILE_DATETIME_STR);
             Assert.Equal(new[] { default(DateTime), default(DateTime), wValid }, wTable);
         }
 

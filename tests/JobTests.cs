@@ -35,8 +35,8 @@ namespace Grib2Tools.Tests
             Directory.Delete(mDir, true);
         }
 
-        // The local reference time of the test files, as the writers name folders and files.
-        protected static readonly DateTime Ref = Local(BaseUtc);
+        // The Japan reference time of the test files, as the writers name folders and files.
+        protected static readonly DateTime Ref = Japan(BaseUtc);
         protected static readonly string Year = Ref.ToString("yyyy");
         protected static readonly string Stamp = Ref.ToString("yyyyMMddHHmmss");
         protected static readonly string DayDir = Path.Combine(Ref.ToString("yyyy"), Ref.ToString("MM"), Ref.ToString("dd"));
@@ -44,7 +44,7 @@ namespace Grib2Tools.Tests
 
         protected static string Line(DateTime aUtc)
         {
-            return Local(aUtc).ToString("yyyy/MM/dd,HH:mm:ss");
+            return Japan(aUtc).ToString("yyyy/MM/dd,HH:mm:ss");
         }
 
         protected static string[] Read(string aDir, params string[] aPath)
@@ -134,7 +134,7 @@ namespace Grib2Tools.Tests
             Assert.Equal(0, clsGRIBCore.Read_GRIB2_DataFileMESHCore());
 
             string[] wMesh = Read(mDir, DayDir, Stamp + "_MESH1_02.CSV");
-            Assert.Equal(Local(BaseUtc.AddHours(3)).ToString("yyyy/MM/dd HH:mm:ss") + ",0,0,0,1,0", wMesh[0]);
+            Assert.Equal(Japan(BaseUtc.AddHours(3)).ToString("yyyy/MM/dd HH:mm:ss") + ",0,0,0,1,0", wMesh[0]);
             Assert.Equal(new[] { "5439,36.0000000,139.0000000,1.1", "5440,36.0000000,140.0000000,1.2", "5339,35.5000000,139.0000000,1.3",
                            "5340,35.5000000,140.0000000,1.4", "5239,35.0000000,139.0000000,1.5", "5240,35.0000000,140.0000000,1.6" },
                          wMesh.Skip(1));
@@ -204,7 +204,7 @@ namespace Grib2Tools.Tests
             Assert.Equal("初期緯度,36.0000000", wGrid[1]);
             Assert.Equal(new[] { "格子数  ,2", "格子数  ,1" }, new[] { wGrid[3], wGrid[6] });
             Assert.Equal(new[] { ",140.0000000", "36.0000000,1.2", "35.5000000,1.4" }, wGrid.Skip(7));
-            Assert.Equal(Stamp + "_02.CSV," + Local(BaseUtc.AddHours(3)).ToString("yyyy/MM/dd HH:mm:ss") + ",0,0,0,1,0", Read(mDir, ListFile).Single());
+            Assert.Equal(Stamp + "_02.CSV," + Japan(BaseUtc.AddHours(3)).ToString("yyyy/MM/dd HH:mm:ss") + ",0,0,0,1,0", Read(mDir, ListFile).Single());
         }
 
         [Fact]
@@ -213,7 +213,7 @@ namespace Grib2Tools.Tests
             ReadIntoMemory();
             Assert.Equal(0, clsGRIBCore.Write_GRIB2_DataA(Path.Combine(mDir, "data.txt"), 1, 0));
 
-            string wTime = Local(BaseUtc.AddHours(3)).ToString("yyyy/MM/dd HH:mm:ss");
+            string wTime = Japan(BaseUtc.AddHours(3)).ToString("yyyy/MM/dd HH:mm:ss");
             Assert.Equal(new[] { wTime + ",0,0,0,1,0", "1.1,1.2", "1.3,1.4", "1.5,1.6" }, Read(mDir, "data.txt"));
             Assert.Equal("data.txt," + wTime + ",0,0,0,1,0", Read(mDir, ListFile).Single());
         }
@@ -227,6 +227,21 @@ namespace Grib2Tools.Tests
 
             Assert.Equal(0, clsGRIBCore.Read_GRIB2_DataFileTMIDOCore());
             Assert.Equal(new[] { ",,35.0000000,35.0000000", ",,139.0000000,140.0000000", Line(BaseUtc) + ",1.5,1.6" }, Read(mDir, Year, Year + "_35_0000000.CSV"));
+
+            // Zero bounds take the whole grid for the indexes the reader keeps, too.
+            clsGRIBCore.Core_Read_GRIB2_DataFileTMKEIDO_InFileCore = clsGRIBCore.Core_Read_GRIB2_DataFileTMIDO_InFileCore;
+            clsGRIBCore.Core_Read_GRIB2_DataFileTMKEIDO_OutFileCore = Path.Combine(mDir, "out.csv");
+            Assert.Equal(0, clsGRIBCore.Read_GRIB2_DataFileTMKEIDOCore());
+            Assert.Equal(new[] { 0, 2, 0, 1 }, new[] { clsGRIBCore.GRIB2_IdoS_IndexNo, clsGRIBCore.GRIB2_IdoE_IndexNo,
+                                                       clsGRIBCore.GRIB2_KeidoS_IndexNo, clsGRIBCore.GRIB2_KeidoE_IndexNo });
+
+            // A writer that fails gives its -1 back, not an exception.
+            clsGRIBCore.Core_Read_GRIB2_DataFileTM_InFileCore = clsGRIBCore.Core_Read_GRIB2_DataFileTMIDO_InFileCore;
+            clsGRIBCore.Core_Read_GRIB2_DataFileTM_OutFileCore = "";
+            clsGRIBCore.Core_Read_GRIB2_DataFileTMIDO_OutFileCore = "";
+            clsGRIBCore.Core_Read_GRIB2_DataFileTMKEIDO_OutFileCore = "";
+            Assert.Equal(new[] { -1, -1, -1 }, new[] { clsGRIBCore.Read_GRIB2_DataFileTMCore(), clsGRIBCore.Read_GRIB2_DataFileTMIDOCore(),
+                                                       clsGRIBCore.Read_GRIB2_DataFileTMKEIDOCore() });
         }
 
         [Fact]

@@ -13,10 +13,10 @@ namespace Grib2Tools.Tests
     public class SectionTests : GribTestBase
     {
         [Fact]
-        public void Section1_ReadsFieldsAndLocalTime_AndRefusesAnotherSection()
+        public void Section1_ReadsFieldsAndJapanTime_AndRefusesAnotherSection()
         {
             DateTime wUtc = new DateTime(2017, 12, 31, 15, 0, 0, DateTimeKind.Utc);
-            DateTime wLocal = Local(wUtc);
+            DateTime wJapan = Japan(wUtc);
             using (FileStream raf = Open(Write(mDir, "s1", Sec1(wUtc), Sec4(0, 0, 1, 0))))
             {
                 Assert.True(Grib2Section1.Read_Section1(raf));
@@ -24,8 +24,8 @@ namespace Grib2Tools.Tests
                              new[] { Grib2Section1.DATA_1_4, Grib2Section1.DATA_5, Grib2Section1.DATA_6_7, Grib2Section1.DATA_13_14,
                                      Grib2Section1.DATA_15, Grib2Section1.DATA_16, Grib2Section1.DATA_17, Grib2Section1.DATA_21 });
                 Assert.Equal("2017/12/31 15:00:00", Grib2Section1.DATA_BASE_TIMESTR);
-                Assert.Equal(wLocal.ToString("yyyy/MM/dd HH:mm:ss"), Grib2Section1.DATA_JAPAN_TIMESTR);
-                Assert.Equal(wLocal.ToString("yyyy MM dd HH"), string.Join(" ", Grib2Section1.DATA_JAPAN_YYYYSTR, Grib2Section1.DATA_JAPAN_MMMMSTR,
+                Assert.Equal(wJapan.ToString("yyyy/MM/dd HH:mm:ss"), Grib2Section1.DATA_JAPAN_TIMESTR);
+                Assert.Equal(wJapan.ToString("yyyy MM dd HH"), string.Join(" ", Grib2Section1.DATA_JAPAN_YYYYSTR, Grib2Section1.DATA_JAPAN_MMMMSTR,
                                                                            Grib2Section1.DATA_JAPAN_DDDDSTR, Grib2Section1.DATA_JAPAN_HHHHSTR));
                 Assert.Equal(21, raf.Position);
 
