@@ -159,8 +159,8 @@ namespace Grib2Tools
         }
 
         /// <summary>
-        /// Sets gGrib_DateTime to the product's valid time (section 1's reference time plus
-        /// section 4's forecast time) in Japan time, gGrib_JAPAN_FILE_DATETIME_STR to the Japan
+        /// Sets gGrib_DateTime to the product's valid time (section 1's Japan reference time plus
+        /// section 4's forecast time), gGrib_JAPAN_FILE_DATETIME_STR to the Japan
         /// reference time, and stores the valid time in aTimeTable at the product's index.
         /// Returns 0; -1 with ERROR_CODE 9230 for a unit of time other than minute, hour or day.
         /// </summary>
@@ -170,20 +170,19 @@ namespace Grib2Tools
             switch (Grib2Section4.DATA_18)
             {
                 case 0:
-                    wValidTime = Grib2Section1.DATA_BASE_TIME.AddMinutes(Grib2Section4.DATA_19_22);
+                    wValidTime = Grib2Section1.DATA_JAPAN_TIME.AddMinutes(Grib2Section4.DATA_19_22);
                     break;
                 case 1:
-                    wValidTime = Grib2Section1.DATA_BASE_TIME.AddHours(Grib2Section4.DATA_19_22);
+                    wValidTime = Grib2Section1.DATA_JAPAN_TIME.AddHours(Grib2Section4.DATA_19_22);
                     break;
                 case 2:
-                    wValidTime = Grib2Section1.DATA_BASE_TIME.AddDays(Grib2Section4.DATA_19_22);
+                    wValidTime = Grib2Section1.DATA_JAPAN_TIME.AddDays(Grib2Section4.DATA_19_22);
                     break;
                 default:
                     ERROR_CODE = 9230;
                     return -1;
             }
-            DateTime wJapanTime = wValidTime.AddHours(9);
-            gGrib_DateTime = wJapanTime.ToString("yyyy/MM/dd HH:mm:ss");
+            gGrib_DateTime = wValidTime.ToString("yyyy/MM/dd HH:mm:ss");
             gGrib_JAPAN_FILE_DATETIME_STR = Grib2Section1.DATA_JAPAN_TIME.ToString("yyyyMMddHHmmss");
 
             int wIndex = clsGrib2Control.SECTION4_COUNTS - 1;
@@ -191,7 +190,7 @@ namespace Grib2Tools
             {
                 Array.Resize(ref aTimeTable, wIndex + 1);
             }
-            aTimeTable[wIndex] = wJapanTime;
+            aTimeTable[wIndex] = wValidTime;
             return 0;
         }
 
