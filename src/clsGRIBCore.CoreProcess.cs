@@ -13,7 +13,7 @@ namespace Grib2Tools
 	{
 		#region "GRIB Core Process"
 
-		#region GRIB2ê¶«Ðà*®*®*®*®*®*®*®*
+		#region GRIB2 DataFile Read
 
 		/// <summary>
 		/// Reads its inputs from static fields rather than parameters. Returns 0 on success, -1 or

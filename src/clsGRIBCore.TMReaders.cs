@@ -9,7 +9,7 @@ namespace Grib2Tools
     public static partial class clsGRIBCore
     {
 
-        #region "GRIB2 DataFilecede"
+        #region "GRIB2 DataFile Read"
 
         /// <summary>
         /// Reads one input file and writes the clipped grid through Write_GRIB2_DataTM, then writes

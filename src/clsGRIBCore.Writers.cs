@@ -333,7 +333,7 @@ namespace Grib2Tools
         }
 
         /// <summary>
-        ///  指定した範囲のGRIBデータをTM日付レベル順に記録する関数（３Ｑ用）２Ｑで作成した日付レベルテーブルが存在する
+        ///  指定した範囲のGRIBデータをTM日付レベル順に記録する関数
         ///  日付レベルテーブルはコールする前にセット済みであることが条件
         /// </summary>
         /// <param name="aOutFile">書き出すファイル名</param>
@@ -644,13 +644,13 @@ namespace Grib2Tools
 
 
         /// <summary>
-        /// 指定した範囲のGRIBデータをTM日付レベル順に記録する関数（３Ｑ用）２Ｑで作成した日付レベルテーブルが存在する
+        /// 指定した範囲のGRIBデータをTM日付レベル順に記録する関数
         /// 日付レベルテーブルはコールする前にセット済みであることが条件
         /// </summary>
         /// <param name="aOutFile">出力ファイル名</param>
         /// <param name="aIdo_Start">開始緯度</param>
         /// <param name="aKeido_Start">開始経度</param>
-        /// <param name="aIdo_End">終了経度</param>
+        /// <param name="aIdo_End">終了緯度</param>
         /// <param name="aKeido_End">終了経度</param>
         /// <param name="aSkipCnt">間引き指定値</param>
         /// <param name="aOutType">0:GRIBデータファイル 1:XY緯経度ファイル </param>
@@ -784,7 +784,7 @@ namespace Grib2Tools
 
 
         /// <summary>
-        ///   指定した範囲のGRIBデータをTM日付レベル順に記録する関数（３Ｑ用）２Ｑで作成した日付レベルテーブルが存在する
+        ///   指定した範囲のGRIBデータをTM日付レベル順に記録する関数
         ///  日付レベルテーブルはコールする前にセット済みであることが条件
         /// </summary>
         /// <param name="aOutFile">書き出すファイル名</param>
