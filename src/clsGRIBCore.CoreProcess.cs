@@ -143,10 +143,9 @@ namespace Grib2Tools
 					return -1;
 				}
 
-				GRIB2_TM_KEIDO_ProcessDelegate GRIB2_Process = Write_GRIB2_DataTMKEIDO;
 				// Record index 0 is passed because a converted file is handled as a single record.
 				// A nonzero result is the writer's own -1, with its ERROR_CODE.
-				int wResult = GRIB2_Process(aOutFile, aIdo_Start, aKeido_Start, aIdo_End, aKeido_End, 0, times);
+				int wResult = Write_GRIB2_DataTMKEIDO(aOutFile, aIdo_Start, aKeido_Start, aIdo_End, aKeido_End, 0, times);
 
 				if (wResult != 0)
 				{
@@ -403,8 +402,7 @@ namespace Grib2Tools
 								aKeido_End = gKeido_End;
 							}
 
-							GRIB2_TM_KEIDO_ProcessDelegate wProcess = Write_GRIB2_DataTMKEIDO;
-							int wResult = wProcess(aOutFile, aIdo_Start, aKeido_Start, aIdo_End, aKeido_End, wReadCnt, times);
+							int wResult = Write_GRIB2_DataTMKEIDO(aOutFile, aIdo_Start, aKeido_Start, aIdo_End, aKeido_End, wReadCnt, times);
 
 							if (wResult != 0)
 							{
@@ -670,8 +668,7 @@ namespace Grib2Tools
 							aKeido_End = gKeido_End;
 						}
 
-						GRIB2_MESH_ProcessDelegate wProcess = Write_GRIB2_DataMESH;
-						int wResult = wProcess(aOutFile, aIdo_Start, aKeido_Start, aIdo_End, aKeido_End, wReadCnt, times, aMeshType);
+						int wResult = Write_GRIB2_DataMESH(aOutFile, aIdo_Start, aKeido_Start, aIdo_End, aKeido_End, wReadCnt, times, aMeshType);
 
 						if (wResult != 0)
 						{

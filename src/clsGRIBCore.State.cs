@@ -118,16 +118,6 @@ namespace Grib2Tools
 
         #endregion
 
-        #region "Delegates"
-
-        public delegate int GRIB2_TM_ProcessDelegate(string aOutFile, double aIdo_Start, double aKeido_Start, double aIdo_End, double aKeido_End, int aSkipCnt, int aOutType);
-        public delegate int GRIB2_TM_TIME_ProcessDelegate(string aOutFile, double aIdo_Start, double aKeido_Start, double aIdo_End, double aKeido_End, int aSkipCnt, int aOutType);
-        public delegate int GRIB2_TM_IDO_ProcessDelegate(string aOutFile, double aIdo_Start, double aKeido_Start, double aIdo_End, double aKeido_End, int aSkipCnt, int aOutType);
-        public delegate int GRIB2_TM_KEIDO_ProcessDelegate(string aOutFile, double aIdo_Start, double aKeido_Start, double aIdo_End, double aKeido_End, int aSkipCnt, int aOutType);
-        public delegate int GRIB2_MESH_ProcessDelegate(string aOutFile, double aIdo_Start, double aKeido_Start, double aIdo_End, double aKeido_End, int aSkipCnt, int aOutType, int aMeshType);
-
-        #endregion
-
         #region "Path"
 
         /// <summary>

@@ -143,19 +143,16 @@ namespace Grib2Tools
                     ERROR_CODE = 9120;
                     return -1;
                 }
-                // call
-                GRIB2_TM_ProcessDelegate GRIB2_TM_ProcessEvent = new GRIB2_TM_ProcessDelegate(Write_GRIB2_DataTM);
                 // The CSV data is written as one record, numbered 0, with output turned on.
-                int lngReturn = GRIB2_TM_ProcessEvent(outFile, Ido_Start, Keido_Start, Ido_End, Keido_End, 0, flagSelectRecordOut);
+                int lngReturn = Write_GRIB2_DataTM(outFile, Ido_Start, Keido_Start, Ido_End, Keido_End, 0, flagSelectRecordOut);
                 if (lngReturn != 0)
                 {
                     return lngReturn;
                 }
                 GC.Collect();
 
-                GRIB2_TM_TIME_ProcessDelegate GRIB2_TM_TIME_ProcessEvent = new GRIB2_TM_TIME_ProcessDelegate(Write_GRIB2_DataTM_TIME);
                 // Time data for the CSV input is written once, after the grid.
-                int intRtn = GRIB2_TM_TIME_ProcessEvent(outFile, Ido_Start, Keido_Start, Ido_End, Keido_End, 0, 1);
+                int intRtn = Write_GRIB2_DataTM_TIME(outFile, Ido_Start, Keido_Start, Ido_End, Keido_End, 0, 1);
                 if (intRtn != 0)
                 {
                     return intRtn;
@@ -437,11 +434,9 @@ namespace Grib2Tools
                                 Keido_Start = gKeido_Start;
                                 Keido_End = gKeido_End;
                             }
-                            // call
-                            GRIB2_TM_ProcessDelegate GRIB2_TM_ProcessEvent = new GRIB2_TM_ProcessDelegate(Write_GRIB2_DataTM);
                             // lcounts is passed as the record index, so each selected record is
                             // written under its own number.
-                            int lngReturn = GRIB2_TM_ProcessEvent(outFile, Ido_Start, Keido_Start, Ido_End, Keido_End, lcounts, flagSelectRecordOut);
+                            int lngReturn = Write_GRIB2_DataTM(outFile, Ido_Start, Keido_Start, Ido_End, Keido_End, lcounts, flagSelectRecordOut);
                             if (lngReturn != 0)
                             {
                                 throw (new NotSupportedException("Grib2 failed to find data of record"));
@@ -461,11 +456,9 @@ namespace Grib2Tools
                     // The file is closed before the time data is written.
                     clsGrib2Control.GRIB2_CloseFile();
 
-                    // call
-                    GRIB2_TM_TIME_ProcessDelegate GRIB2_TM_TIME_ProcessEvent = new GRIB2_TM_TIME_ProcessDelegate(Write_GRIB2_DataTM_TIME);
                     // After a break lcounts holds the last index read. When the stream simply runs
                     // out, it holds one past that index. For example, after 3 records it holds 3.
-                    int intRtn = GRIB2_TM_TIME_ProcessEvent(outFile, Ido_Start, Keido_Start, Ido_End, Keido_End, lcounts, 1);
+                    int intRtn = Write_GRIB2_DataTM_TIME(outFile, Ido_Start, Keido_Start, Ido_End, Keido_End, lcounts, 1);
                     if (intRtn != 0)
                     {
                         throw (new NotSupportedException("Grib2 failed to find data of record"));
@@ -599,11 +592,9 @@ namespace Grib2Tools
                     ERROR_CODE = 9120;
                     return -1;
                 }
-                // call
-                GRIB2_TM_IDO_ProcessDelegate GRIB2_TM_IDO_ProcessEvent = new GRIB2_TM_IDO_ProcessDelegate(Write_GRIB2_DataTMIDO);
                 // The CSV data goes out as record 0, and its return value becomes this method's
                 // result.
-                int lngReturn = GRIB2_TM_IDO_ProcessEvent(outFile, Ido_Start, Keido_Start, Ido_End, Keido_End, 0, flagSelectRecordOut);
+                int lngReturn = Write_GRIB2_DataTMIDO(outFile, Ido_Start, Keido_Start, Ido_End, Keido_End, 0, flagSelectRecordOut);
                 if (lngReturn != 0)
                 {
                     return lngReturn;
@@ -868,9 +859,7 @@ namespace Grib2Tools
                                 Keido_Start = gKeido_Start;
                                 Keido_End = gKeido_End;
                             }
-                            // call
-                            GRIB2_TM_IDO_ProcessDelegate GRIB2_TM_IDO_ProcessEvent = new GRIB2_TM_IDO_ProcessDelegate(Write_GRIB2_DataTMIDO);
-                            int lngReturn = GRIB2_TM_IDO_ProcessEvent(outFile, Ido_Start, Keido_Start, Ido_End, Keido_End, lcounts, flagSelectRecordOut);
+                            int lngReturn = Write_GRIB2_DataTMIDO(outFile, Ido_Start, Keido_Start, Ido_End, Keido_End, lcounts, flagSelectRecordOut);
                             if (lngReturn != 0)
                             {
                                 throw (new NotSupportedException("Grib2 failed to find data of record"));
