@@ -25,14 +25,13 @@ namespace Grib2Tools
 			string aInFile = Core_Read_GRIB2_DataFileTMKEIDO_InFileCore;
 			string aOutFile = Core_Read_GRIB2_DataFileTMKEIDO_OutFileCore;
 			int aSkipCnt = Core_Read_GRIB2_DataFileTMKEIDO_SkipCntCore;
-			int aOutFlag = Core_Read_GRIB2_DataFileTMKEIDO_InfoFlagCore;
 			double aIdo_Start = Core_Read_GRIB2_DataFileTMKEIDO_Ido_Start;
 			double aKeido_Start = Core_Read_GRIB2_DataFileTMKEIDO_Keido_Start;
 			double aIdo_End = Core_Read_GRIB2_DataFileTMKEIDO_Ido_End;
 			double aKeido_End = Core_Read_GRIB2_DataFileTMKEIDO_Keido_End;
 			int times = 1;
 
-			int i, N, K;
+			int i;
 
 			int[] aIDO_xIndex_No;
 			int[] aKEIDO_yIndex_No;
@@ -131,10 +130,6 @@ namespace Grib2Tools
 
 						i += 1;
 					}
-					// This is the count of rows and columns in the area. For example, IdoS=2 and
-					// IdoE=5 give N=4.
-					N = GRIB2_IdoE_IndexNo - GRIB2_IdoS_IndexNo + 1;
-					K = GRIB2_KeidoE_IndexNo - GRIB2_KeidoS_IndexNo + 1;
 				}
 				catch (Exception ex)
 				{
@@ -194,8 +189,6 @@ namespace Grib2Tools
 					bool wFlag1 = true;
 					bool wFlag2 = true;
 
-					long wSaveBufPos2 = 0L;
-
 					clsGrib2Control.SECTION4_COUNTS = 0;
 
 					//---- Read Buffer ----
@@ -244,9 +237,6 @@ namespace Grib2Tools
 								throw new System.ApplicationException("Grib2 failed to find section 2 of record. error code : " + Grib2Section2.ERROR_CODE.ToString());
 							}
 
-							// wSaveBufPos2 and wSaveBufPosition4 record positions but are not read
-							// afterwards in this method.
-							wSaveBufPos2 = clsGrib2Control.raf.Position;
 							wGribExt = Grib2Section3.Read_Section3(clsGrib2Control.raf);
 							if (wGribExt == false)
 							{
@@ -254,8 +244,6 @@ namespace Grib2Tools
 								throw new System.ApplicationException("Grib2 failed to find section 3 of record. error code : " + Grib2Section3.ERROR_CODE.ToString());
 							}
 						}
-
-						long wSaveBufPosition4 = clsGrib2Control.raf.Position;
 
 						wGribExt = Grib2Section4.Read_Section4(clsGrib2Control.raf);
 						if (wGribExt == false)
@@ -442,7 +430,6 @@ namespace Grib2Tools
 			string aInFile = Core_Read_GRIB2_DataFileMESH_InFileCore;
 			string aOutFile = Core_Read_GRIB2_DataFileMESH_OutFileCore;
 			int aSkipCnt = Core_Read_GRIB2_DataFileMESH_SkipCntCore;
-			int aOutFlag = Core_Read_GRIB2_DataFileMESH_InfoFlagCore;
 			double aIdo_Start = Core_Read_GRIB2_DataFileMESH_Ido_Start;
 			double aKeido_Start = Core_Read_GRIB2_DataFileMESH_Keido_Start;
 			double aIdo_End = Core_Read_GRIB2_DataFileMESH_Ido_End;
@@ -484,8 +471,6 @@ namespace Grib2Tools
 				bool wFlag1 = true;
 				bool wFlag2 = true;
 
-				long wSaveBufPos2 = 0L;
-
 				clsGrib2Control.SECTION4_COUNTS = 0;
 
 				//---- Read Buffer ----
@@ -526,7 +511,6 @@ namespace Grib2Tools
 							throw new System.ApplicationException("Grib2 failed to find section 2 of record. error code : " + Grib2Section2.ERROR_CODE.ToString());
 						}
 
-						wSaveBufPos2 = clsGrib2Control.raf.Position;
 						wGribExt = Grib2Section3.Read_Section3(clsGrib2Control.raf);
 						if (wGribExt == false)
 						{
@@ -534,8 +518,6 @@ namespace Grib2Tools
 							throw new System.ApplicationException("Grib2 failed to find section 3 of record. error code : " + Grib2Section3.ERROR_CODE.ToString());
 						}
 					}
-
-					long wSaveBufPosition4 = clsGrib2Control.raf.Position;
 
 					wGribExt = Grib2Section4.Read_Section4(clsGrib2Control.raf);
 					if (wGribExt == false)

@@ -25,7 +25,6 @@ namespace Grib2Tools
             string InFile = Core_Read_GRIB2_DataFileTM_InFileCore;
             string outFile = Core_Read_GRIB2_DataFileTM_OutFileCore;
             int SkipCnt = Core_Read_GRIB2_DataFileTM_SkipCntCore;
-            int InfoFlag = Core_Read_GRIB2_DataFileTM_InfoFlagCore;
             double Ido_Start = Core_Read_GRIB2_DataFileTM_Ido_Start;
             double Keido_Start = Core_Read_GRIB2_DataFileTM_Keido_Start;
             double Ido_End = Core_Read_GRIB2_DataFileTM_Ido_End;
@@ -59,7 +58,6 @@ namespace Grib2Tools
                     int ii = 0;
                     GRIB2_IdoS_IndexNo = 0;
                     // Idoのスタート
-                    ii = 0;
                     // Latitudes in gIdo_XYData are walked from index 0 while they stay at or above
                     // Ido_Start, so the grid is taken to run from north to south. The start index
                     // ends as the last point not south of Ido_Start. For example, with latitudes
@@ -97,7 +95,6 @@ namespace Grib2Tools
                     }
                     // Keidoのスタート
                     int[] a_keido = new int[gKeido_Cnt];
-                    ii = 0;
                     GRIB2_KeidoS_IndexNo = 0;
                     ii = 0;
                     // Longitudes are walked the other way, while they stay at or below
@@ -132,10 +129,6 @@ namespace Grib2Tools
                         }
                         ii += 1;
                     }
-                    // These are the row and column counts of the clipped area. For example,
-                    // indexes 1 to 2 give (2 - 1) + 1 = 2 rows.
-                    int aaaa = (GRIB2_IdoE_IndexNo - GRIB2_IdoS_IndexNo) + 1;
-                    int bbbb = (GRIB2_KeidoE_IndexNo - GRIB2_KeidoS_IndexNo) + 1;
                 }
                 catch (Exception ex)
                 {
@@ -197,7 +190,6 @@ namespace Grib2Tools
                     // starts with sections 0 to 1 and with sections 2 to 3. Both are true for the
                     // first record.
                     int lcounts = 0;
-                    long PreSec2TopPos = 0;
                     bool flagNextSec0 = true;
                     bool flagNextSec2 = true;
                     clsGrib2Control.SECTION4_COUNTS = 0;
@@ -254,7 +246,6 @@ namespace Grib2Tools
                                 clsGrib2Control.GRIB2_CloseFile();
                                 throw (new ApplicationException("Grib2 failed to find section 2 of record. error code : " + Grib2Section2.ERROR_CODE.ToString()));
                             }
-                            PreSec2TopPos = clsGrib2Control.raf.Position;
 
                             //====================================================
                             //==
@@ -268,7 +259,6 @@ namespace Grib2Tools
                                 throw (new ApplicationException("Grib2 failed to find section 3 of record. error code : " + Grib2Section3.ERROR_CODE.ToString()));
                             }
                         }
-                        long PosSec4 = clsGrib2Control.raf.Position;
 
                         //====================================================
                         //==
@@ -491,7 +481,6 @@ namespace Grib2Tools
             string InFile = Core_Read_GRIB2_DataFileTMIDO_InFileCore;
             string outFile = Core_Read_GRIB2_DataFileTMIDO_OutFileCore;
             int SkipCnt = Core_Read_GRIB2_DataFileTMIDO_SkipCntCore;
-            int InfoFlag = Core_Read_GRIB2_DataFileTMIDO_InfoFlagCore;
             double Ido_Start = Core_Read_GRIB2_DataFileTMIDO_Ido_Start;
             double Keido_Start = Core_Read_GRIB2_DataFileTMIDO_Keido_Start;
             double Ido_End = Core_Read_GRIB2_DataFileTMIDO_Ido_End;
@@ -519,7 +508,6 @@ namespace Grib2Tools
                     int ii = 0;
                     GRIB2_IdoS_IndexNo = 0;
                     // Idoのスタート
-                    ii = 0;
                     // This has the same north-to-south search as the TM reader. It keeps the last
                     // index whose latitude is at or above Ido_Start.
                     foreach (int idoS in a_ido)
@@ -552,7 +540,6 @@ namespace Grib2Tools
                     }
                     // Keidoのスタート
                     int[] a_keido = new int[gKeido_Cnt];
-                    ii = 0;
                     GRIB2_KeidoS_IndexNo = 0;
                     ii = 0;
                     foreach (int keidoS in a_keido)
@@ -583,8 +570,6 @@ namespace Grib2Tools
                         }
                         ii += 1;
                     }
-                    int aaaa = (GRIB2_IdoE_IndexNo - GRIB2_IdoS_IndexNo) + 1;
-                    int bbbb = (GRIB2_KeidoE_IndexNo - GRIB2_KeidoS_IndexNo) + 1;
                 }
                 catch (Exception ex)
                 {
@@ -635,7 +620,6 @@ namespace Grib2Tools
 
 
                     int lcounts = 0;
-                    long PreSec2TopPos = 0;
                     bool flagNextSec0 = true;
                     bool flagNextSec2 = true;
                     clsGrib2Control.SECTION4_COUNTS = 0;
@@ -688,7 +672,6 @@ namespace Grib2Tools
                                 clsGrib2Control.GRIB2_CloseFile();
                                 throw (new ApplicationException("Grib2 failed to find section 2 of record. error code : " + Grib2Section2.ERROR_CODE.ToString()));
                             }
-                            PreSec2TopPos = clsGrib2Control.raf.Position;
 
                             //====================================================
                             //==
@@ -702,7 +685,6 @@ namespace Grib2Tools
                                 throw (new ApplicationException("Grib2 failed to find section 3 of record. error code : " + Grib2Section3.ERROR_CODE.ToString()));
                             }
                         }
-                        long PosSec4 = clsGrib2Control.raf.Position;
 
                         //====================================================
                         //==
