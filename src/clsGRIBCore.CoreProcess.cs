@@ -131,9 +131,8 @@ namespace Grib2Tools
 						i += 1;
 					}
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
-					string wExMsg = ex.Message;
 					ERROR_CODE = 9120;
 					return -1;
 				}
@@ -409,9 +408,8 @@ namespace Grib2Tools
 					}
 					clsGrib2Control.GRIB2_CloseFile();
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
-					string wExMsg = ex.Message;
 					ERROR_CODE = 9050;
 					clsGrib2Control.GRIB2_CloseFile();
 					return -9999;
@@ -667,9 +665,8 @@ namespace Grib2Tools
 				}
 				clsGrib2Control.GRIB2_CloseFile();
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string wExMsg = ex.Message;
 				ERROR_CODE = 9040;
 				clsGrib2Control.GRIB2_CloseFile();
 				return -9999;
@@ -829,9 +826,8 @@ namespace Grib2Tools
 
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string wExMsg = ex.Message;
 				ERROR_CODE = 9060;
 				return -1;
 			}
@@ -845,9 +841,8 @@ namespace Grib2Tools
 				wThread.Start();
 				wThread.Join();
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string wExMsg = ex.Message;
 				ERROR_CODE = 9070;
 				return -4;
 			}

@@ -23,9 +23,8 @@ namespace Grib2Tools
             {
                 Get_Range_IndexNo(aIdo_Start, aKeido_Start, aIdo_End, aKeido_End, out j, out k, out l, out ii);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9240;
                 return -1;
             }
@@ -53,9 +52,8 @@ namespace Grib2Tools
             {
                 Write_List_File(aOutFile, gGrib_DateTime.Trim() + gWRITE_DATETIME_TMKEIDO.Trim(), aFlg);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9241;
                 return -1;
             }
@@ -122,9 +120,8 @@ namespace Grib2Tools
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9242;
                 return -1;
             }
@@ -149,9 +146,8 @@ namespace Grib2Tools
             {
                 Get_Range_IndexNo(aIdo_Start, aKeido_Start, aIdo_End, aKeido_End, out j, out k, out l, out ii);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9250;
                 return -1;
             }
@@ -182,9 +178,8 @@ namespace Grib2Tools
                 }
                 aOutCSVFile = aOutCSVFile + ".CSV";
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9252;
                 return -1;
             }
@@ -201,9 +196,8 @@ namespace Grib2Tools
             {
                 Write_List_File(aOutFile, Get_File_Name(aOutCSVFile) + "," + gGrib_DateTime.Trim() + gWRITE_DATETIME_MESH.Trim(), aFlg);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9253;
                 return -1;
             }
@@ -228,9 +222,8 @@ namespace Grib2Tools
 
                 File.WriteAllText(aOutCSVFile, sb.ToString(), Encoding.Default);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9254;
                 return -1;
             }
@@ -281,9 +274,8 @@ namespace Grib2Tools
 
                 File.WriteAllText(aOutFile, sb.ToString(), Encoding.Default);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9260;
             }
         }

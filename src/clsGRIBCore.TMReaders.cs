@@ -130,9 +130,8 @@ namespace Grib2Tools
                         ii += 1;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string strErrMsg = ex.Message;
                     ERROR_CODE = 9120;
                     return -1;
                 }
@@ -455,11 +454,10 @@ namespace Grib2Tools
                     }
                     GC.Collect();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // All GRIB2 failures end here as ERROR_CODE 9030 and -9999. The -1 and -2
                     // returns leave the method before reaching this point.
-                    string strErrMsg = ex.Message;
                     ERROR_CODE = 9030;
                     clsGrib2Control.GRIB2_CloseFile();
                     return -9999;
@@ -571,9 +569,8 @@ namespace Grib2Tools
                         ii += 1;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string strErrMsg = ex.Message;
                     ERROR_CODE = 9120;
                     return -1;
                 }
@@ -859,9 +856,8 @@ namespace Grib2Tools
                     // This branch writes no time data, so the file is closed and 0 is returned.
                     clsGrib2Control.GRIB2_CloseFile();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string strErrMsg = ex.Message;
                     ERROR_CODE = 9040;
                     clsGrib2Control.GRIB2_CloseFile();
                     return -9999;

@@ -121,9 +121,8 @@ namespace Grib2Tools
                 jj = k - j + 1;
                 kk = ii - l + 1;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9080;
                 return -1;
             }
@@ -185,9 +184,8 @@ namespace Grib2Tools
                 }
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9090;
                 return -1;
             }
@@ -242,9 +240,8 @@ namespace Grib2Tools
 
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9100;
                 return -1;
             }
@@ -315,9 +312,8 @@ namespace Grib2Tools
 
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9110;
                 return -1;
             }
@@ -427,9 +423,8 @@ namespace Grib2Tools
                 jj = GRIB2_IdoE_IndexNo - GRIB2_IdoS_IndexNo + 1;
                 kk = GRIB2_KeidoE_IndexNo - GRIB2_KeidoS_IndexNo + 1;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9120;
                 return -1;
             }
@@ -502,9 +497,8 @@ namespace Grib2Tools
 
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9100;
                 return -1;
             }
@@ -622,9 +616,8 @@ namespace Grib2Tools
                 }
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9160;
                 return -1;
             }
@@ -770,9 +763,8 @@ namespace Grib2Tools
 
 
 
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9140;
                 return -2;
             }
@@ -875,9 +867,8 @@ namespace Grib2Tools
                 jj = k - j + 1;
                 kk = ii - l + 1;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9150;
                 return -1;
             }
@@ -951,9 +942,8 @@ namespace Grib2Tools
 
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9100;
                 return -1;
             }
@@ -1070,9 +1060,8 @@ namespace Grib2Tools
                 }
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string aMessage = e.Message;
                 ERROR_CODE = 9160;
                 return -1;
             }

@@ -26,9 +26,8 @@ namespace Grib2Tools
             {
                 raf = new FileStream(aFile, FileMode.Open, FileAccess.Read, FileShare.Read);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string wExMsg = ex.Message;
                 return false;
             }
 
