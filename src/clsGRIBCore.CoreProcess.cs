@@ -821,7 +821,6 @@ namespace Grib2Tools
 					using (var wLogFile = new System.IO.StreamWriter(wOutFile, wAppend, System.Text.Encoding.Default))
 					{
 						wLogFile.WriteLine(Get_File_Name(aOutFile) + "," + gGrib_DateTime.Trim() + gWRITE_DATETIME_A.Trim());
-						wLogFile.Close();
 					}
 
 				}

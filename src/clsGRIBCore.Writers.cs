@@ -231,8 +231,6 @@ namespace Grib2Tools
                         // Each list line records the CSV file name, the forecast time and the
                         // header values for that file.
                         sw.WriteLine(Get_File_Name(aOutCSVFile) + ","+gGrib_DateTime.Trim()+gWRITE_DATETIME_S.Trim());
-                        sw.Close();
-                        sw.Dispose();
                     }
 
                 }
@@ -307,8 +305,7 @@ namespace Grib2Tools
 
 
 
-                Encoding aEnc = Encoding.Default;
-                System.IO.File.WriteAllText(aOutCSVFile, sb.ToString(), aEnc);
+                System.IO.File.WriteAllText(aOutCSVFile, sb.ToString(), Encoding.Default);
 
 
             }
@@ -491,8 +488,6 @@ namespace Grib2Tools
                     using (StreamWriter sw = new StreamWriter(aOutLISTFILE, aFlg, Encoding.Default))
                     {
                         sw.WriteLine(gGrib_DateTime.Trim() + gWRITE_DATETIME_TM.Trim());
-                        sw.Close();
-                        sw.Dispose();
                     }
 
                 }
@@ -558,8 +553,6 @@ namespace Grib2Tools
                         using (StreamWriter sw = new StreamWriter(aOutCSVFile, aFlg, Encoding.Default))
                         {
                             sw.WriteLine(aSB3.ToString());
-                            sw.Close();
-                            sw.Dispose();
                         }
 
                     }
@@ -597,8 +590,6 @@ namespace Grib2Tools
                             sw.WriteLine(aSB1.ToString());
                             sw.WriteLine(aSB2.ToString());
                             sw.WriteLine(aSB3.ToString());
-                            sw.Close();
-                            sw.Dispose();
                         }
 
 
@@ -625,8 +616,6 @@ namespace Grib2Tools
 
             #endregion
 
-            aOutCSVFile = null;
-            aFileTime = null;
 
 
             return 0;
@@ -933,8 +922,6 @@ namespace Grib2Tools
                     using (StreamWriter sw = new StreamWriter(aOutLISTFILE, aFlg, Encoding.Default))
                     {
                         sw.WriteLine(gGrib_DateTime.Trim() + gWRITE_DATETIME_TMIDO.Trim());
-                        sw.Close();
-                        sw.Dispose();
                     }
 
                 }
@@ -1012,8 +999,6 @@ namespace Grib2Tools
                         using (StreamWriter sw = new StreamWriter(aOutCSVFile, aFlg1, Encoding.Default))
                         {
                             sw.WriteLine(aSB3.ToString());
-                            sw.Close();
-                            sw.Dispose();
                         }
                     }
                     else
@@ -1044,8 +1029,6 @@ namespace Grib2Tools
                             sw.WriteLine(aSB1.ToString());
                             sw.WriteLine(aSB2.ToString());
                             sw.WriteLine(aSB3.ToString());
-                            sw.Close();
-                            sw.Dispose();
                         }
                     }
 
@@ -1069,8 +1052,6 @@ namespace Grib2Tools
 
             #endregion
 
-            aOutCSVFile = null;
-            aFileTime = null;
 
 
             return 0;
