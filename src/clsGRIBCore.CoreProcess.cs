@@ -29,7 +29,7 @@ namespace Grib2Tools
 			double aKeido_Start = Core_Read_GRIB2_DataFileTMKEIDO_Keido_Start;
 			double aIdo_End = Core_Read_GRIB2_DataFileTMKEIDO_Ido_End;
 			double aKeido_End = Core_Read_GRIB2_DataFileTMKEIDO_Keido_End;
-			int times = 1;
+			int wSelectOut = 1;
 
 			int i;
 
@@ -139,7 +139,7 @@ namespace Grib2Tools
 
 				// Record index 0 is passed because a converted file is handled as a single record.
 				// A nonzero result is the writer's own -1, with its ERROR_CODE.
-				int wResult = Write_GRIB2_DataTMKEIDO(aOutFile, aIdo_Start, aKeido_Start, aIdo_End, aKeido_End, 0, times);
+				int wResult = Write_GRIB2_DataTMKEIDO(aOutFile, aIdo_Start, aKeido_Start, aIdo_End, aKeido_End, 0, wSelectOut);
 
 				if (wResult != 0)
 				{
@@ -185,8 +185,8 @@ namespace Grib2Tools
 					}
 
 					int wReadCnt = 0;
-					bool wFlag1 = true;
-					bool wFlag2 = true;
+					bool wNextSec0 = true;
+					bool wNextSec2 = true;
 
 					clsGrib2Control.SECTION4_COUNTS = 0;
 
@@ -200,15 +200,15 @@ namespace Grib2Tools
 
 						// The per-record selection comes from SELECT_OUT, indexed by the number of
 						// section 4 blocks read so far. It is read before the increment, so record
-						// n uses entry n. When logging is on, times stays 0 and nothing is
+						// n uses entry n. When logging is on, wSelectOut stays 0 and nothing is
 						// written.
-						times = 0;// 0, 9999 : All  1 : Value * %
+						wSelectOut = 0;// 0, 9999 : All  1 : Value * %
 						if (clsGrib2Control.GRIB2LOG_FLAG == false)
-							times = clsParameterCategorys.SELECT_OUT[clsGrib2Control.SECTION4_COUNTS];
+							wSelectOut = clsParameterCategorys.SELECT_OUT[clsGrib2Control.SECTION4_COUNTS];
 
 						// Sections 0 and 1 are read only at the start of a message. A message may
 						// repeat sections 3-7 or 4-7 without a new header.
-						if (wFlag1)
+						if (wNextSec0)
 						{
 
 							wGribExt = Grib2Section0.Read_Section0(clsGrib2Control.raf);
@@ -225,9 +225,9 @@ namespace Grib2Tools
 								throw new System.ApplicationException("Grib2 failed to find section 1 of record. error code : " + Grib2Section1.ERROR_CODE.ToString());
 							}
 						}
-						wFlag1 = false;
+						wNextSec0 = false;
 
-						if (wFlag2)
+						if (wNextSec2)
 						{
 							wGribExt = Grib2Section2.Read_Section2(clsGrib2Control.raf);
 							if (wGribExt == false)
@@ -275,7 +275,7 @@ namespace Grib2Tools
 						}
 						else
 						{
-							if (times == 1)
+							if (wSelectOut == 1)
 							{
 								wGribExt = Grib2Section7.Read_Section7(clsGrib2Control.raf, true);
 							}
@@ -313,8 +313,8 @@ namespace Grib2Tools
 							clsGrib2Control.GRIB2LOG_DATA.Append(Environment.NewLine);
 							clsGrib2Control.GRIB2LOG_DATA.AppendFormat("   1 --   4: {0}", (7777));
 							clsGrib2Control.GRIB2LOG_DATA.Append(Environment.NewLine);
-							wFlag1 = true;
-							wFlag2 = true;
+							wNextSec0 = true;
+							wNextSec2 = true;
 						}
 						else
 						{
@@ -327,16 +327,16 @@ namespace Grib2Tools
 							{
 								// Section 3 comes next, meaning a new grid within the same
 								// message. Sections 0-2 are skipped, but 2 is read again because
-								// wFlag2 is set.
-								wFlag1 = false;
-								wFlag2 = true;
+								// wNextSec2 is set.
+								wNextSec0 = false;
+								wNextSec2 = true;
 							}
 							else if (wCheckNumber_Section == 4)
 							{
 								// Section 4 comes next, meaning another field on the same grid.
 								// Only sections 4-7 are read.
-								wFlag1 = false;
-								wFlag2 = false;
+								wNextSec0 = false;
+								wNextSec2 = false;
 							}
 							else
 							{
@@ -344,8 +344,8 @@ namespace Grib2Tools
 								wGribExt = Grib2Section8.Read_Section8(clsGrib2Control.raf);
 								if (wGribExt == true)
 								{
-									wFlag1 = true;
-									wFlag2 = true;
+									wNextSec0 = true;
+									wNextSec2 = true;
 								}
 								else
 								{
@@ -357,7 +357,7 @@ namespace Grib2Tools
 							}
 						}
 
-						if (times == 1)
+						if (wSelectOut == 1)
 						{
 							// These steps must run in order: the time table first, then the header
 							// for this record, then the conversion, and only then the write.
@@ -389,7 +389,7 @@ namespace Grib2Tools
 								aKeido_End = gKeido_End;
 							}
 
-							int wResult = Write_GRIB2_DataTMKEIDO(aOutFile, aIdo_Start, aKeido_Start, aIdo_End, aKeido_End, wReadCnt, times);
+							int wResult = Write_GRIB2_DataTMKEIDO(aOutFile, aIdo_Start, aKeido_Start, aIdo_End, aKeido_End, wReadCnt, wSelectOut);
 
 							if (wResult != 0)
 							{
@@ -433,7 +433,7 @@ namespace Grib2Tools
 			double aIdo_End = Core_Read_GRIB2_DataFileMESH_Ido_End;
 			double aKeido_End = Core_Read_GRIB2_DataFileMESH_Keido_End;
 			int aMeshType = Core_Read_GRIB2_DataFileMESH_MeshType;
-			int times = 1;
+			int wSelectOut = 1;
 
 			try
 			{
@@ -466,8 +466,8 @@ namespace Grib2Tools
 				}
 
 				int wReadCnt = 0;
-				bool wFlag1 = true;
-				bool wFlag2 = true;
+				bool wNextSec0 = true;
+				bool wNextSec2 = true;
 
 				clsGrib2Control.SECTION4_COUNTS = 0;
 
@@ -477,11 +477,11 @@ namespace Grib2Tools
 				{
 					System.Windows.Forms.Application.DoEvents();
 
-					times = 0;// 0, 9999 : All  1 : Value * %
+					wSelectOut = 0;// 0, 9999 : All  1 : Value * %
 					if (clsGrib2Control.GRIB2LOG_FLAG == false)
-						times = clsParameterCategorys.SELECT_OUT[clsGrib2Control.SECTION4_COUNTS];
+						wSelectOut = clsParameterCategorys.SELECT_OUT[clsGrib2Control.SECTION4_COUNTS];
 
-					if (wFlag1)
+					if (wNextSec0)
 					{
 
 						wGribExt = Grib2Section0.Read_Section0(clsGrib2Control.raf);
@@ -498,9 +498,9 @@ namespace Grib2Tools
 							throw new System.ApplicationException("Grib2 failed to find section 1 of record. error code : " + Grib2Section1.ERROR_CODE.ToString());
 						}
 					}
-					wFlag1 = false;
+					wNextSec0 = false;
 
-					if (wFlag2)
+					if (wNextSec2)
 					{
 						wGribExt = Grib2Section2.Read_Section2(clsGrib2Control.raf);
 						if (wGribExt == false)
@@ -547,7 +547,7 @@ namespace Grib2Tools
 					}
 					else
 					{
-						if (times == 1)
+						if (wSelectOut == 1)
 						{
 							wGribExt = Grib2Section7.Read_Section7(clsGrib2Control.raf, true);
 						}
@@ -582,8 +582,8 @@ namespace Grib2Tools
 						clsGrib2Control.GRIB2LOG_DATA.Append(Environment.NewLine);
 						clsGrib2Control.GRIB2LOG_DATA.AppendFormat("   1 --   4: {0}", (7777));
 						clsGrib2Control.GRIB2LOG_DATA.Append(Environment.NewLine);
-						wFlag1 = true;
-						wFlag2 = true;
+						wNextSec0 = true;
+						wNextSec2 = true;
 					}
 					else
 					{
@@ -593,13 +593,13 @@ namespace Grib2Tools
 						//End Of File Check
 						if (wCheckNumber_Section == 3)
 						{
-							wFlag1 = false;
-							wFlag2 = true;
+							wNextSec0 = false;
+							wNextSec2 = true;
 						}
 						else if (wCheckNumber_Section == 4)
 						{
-							wFlag1 = false;
-							wFlag2 = false;
+							wNextSec0 = false;
+							wNextSec2 = false;
 						}
 						else
 						{
@@ -607,8 +607,8 @@ namespace Grib2Tools
 							wGribExt = Grib2Section8.Read_Section8(clsGrib2Control.raf);
 							if (wGribExt == true)
 							{
-								wFlag1 = true;
-								wFlag2 = true;
+								wNextSec0 = true;
+								wNextSec2 = true;
 							}
 							else
 							{
@@ -620,7 +620,7 @@ namespace Grib2Tools
 						}
 					}
 
-					if (times == 1)
+					if (wSelectOut == 1)
 					{
 						if (Make_Time_Data(ref gGRIB_TimeTable) != 0)
 						{
@@ -648,7 +648,7 @@ namespace Grib2Tools
 							aKeido_End = gKeido_End;
 						}
 
-						int wResult = Write_GRIB2_DataMESH(aOutFile, aIdo_Start, aKeido_Start, aIdo_End, aKeido_End, wReadCnt, times, aMeshType);
+						int wResult = Write_GRIB2_DataMESH(aOutFile, aIdo_Start, aKeido_Start, aIdo_End, aKeido_End, wReadCnt, wSelectOut, aMeshType);
 
 						if (wResult != 0)
 						{

@@ -354,16 +354,16 @@ namespace Grib2Tools
                             // When the marker is missing, one more byte is read as the next
                             // section's number. The stream then goes back those 5 bytes, so the
                             // next read starts at that section's length field.
-                            long intWk1 = GribNumbers.int1(clsGrib2Control.raf);
+                            long nextSection = GribNumbers.int1(clsGrib2Control.raf);
                             clsGrib2Control.raf.Seek(clsGrib2Control.raf.Position - 5, SeekOrigin.Begin);
                             // Section 3 next means a new grid inside the same message, so sections
                             // 2 to 3 are read again but section 0 is not.
-                            if (intWk1 == 3)
+                            if (nextSection == 3)
                             {
                                 flagNextSec0 = false;
                                 flagNextSec2 = true;
                             }
-                            else if (intWk1 == 4)
+                            else if (nextSection == 4)
                             {
                                 flagNextSec0 = false;
                                 flagNextSec2 = false;
@@ -775,14 +775,14 @@ namespace Grib2Tools
                         {
                             // The section number is peeked, then the stream goes back 5 bytes to
                             // the section's length field.
-                            long intWk1 = GribNumbers.int1(clsGrib2Control.raf);
+                            long nextSection = GribNumbers.int1(clsGrib2Control.raf);
                             clsGrib2Control.raf.Seek(clsGrib2Control.raf.Position - 5, SeekOrigin.Begin);
-                            if (intWk1 == 3)
+                            if (nextSection == 3)
                             {
                                 flagNextSec0 = false;
                                 flagNextSec2 = true;
                             }
-                            else if (intWk1 == 4)
+                            else if (nextSection == 4)
                             {
                                 flagNextSec0 = false;
                                 flagNextSec2 = false;
