@@ -27,7 +27,7 @@ namespace Grib2Tools
         public static int DATA_20;
         public static int DATA_21;
 
-        public static int DEF_SESSION = 1;
+        public static int DEF_SECTION = 1;
         public static int ERROR_CODE = 0;
 
         public static DateTime DATA_BASE_TIME = DateTime.Now;
@@ -80,7 +80,7 @@ namespace Grib2Tools
             Grib2Section1.DATA_5 = GribNumbers.int1(raf);
             // The section number is checked before the rest is read. On a mismatch the 5 bytes
             // already consumed are not rewound, and only this path sets ERROR_CODE.
-            if (Grib2Section1.DATA_5 != DEF_SESSION)
+            if (Grib2Section1.DATA_5 != DEF_SECTION)
             {
                 ERROR_CODE = -9900;
                 clsGrib2Control.GRIB2LOG_DATA.Append("[ SECTION 1 ] SECTION NUMBER ERROR :" + Grib2Section1.DATA_5.ToString()); clsGrib2Control.GRIB2LOG_DATA.Append(Environment.NewLine);

@@ -9,7 +9,7 @@ namespace Grib2Tools
     [System.Runtime.InteropServices.ComVisible(false)]
     public class Grib2Section2
     {
-        public static int DEF_SESSION = 2;
+        public static int DEF_SECTION = 2;
         public static int ERROR_CODE = 0;
 
         public static int DATA_1_4;
@@ -39,7 +39,7 @@ namespace Grib2Tools
             long wTop = raf.Position;
             int wLength = GribNumbers.int4(raf);
             int wNumber = GribNumbers.int1(raf);
-            if (wNumber != DEF_SESSION)
+            if (wNumber != DEF_SECTION)
             {
                 raf.Seek(wTop, SeekOrigin.Begin);
                 return true;

@@ -10,7 +10,7 @@ namespace Grib2Tools
     [System.Runtime.InteropServices.ComVisible(false)]
     public class Grib2Section3
     {
-        public static int DEF_SESSION = 3;
+        public static int DEF_SECTION = 3;
         public static int ERROR_CODE = 0;
 
         public static int DATA_1_4;
@@ -63,7 +63,7 @@ namespace Grib2Tools
             long wTop = raf.Position;
             DATA_1_4 = GribNumbers.int4(raf);
             DATA_5 = GribNumbers.int1(raf);
-            if (DATA_5 != DEF_SESSION)
+            if (DATA_5 != DEF_SECTION)
             {
                 ERROR_CODE = -9900;
                 clsGrib2Control.GRIB2LOG_DATA.Append("[ SECTION 3 ] SECTION NUMBER ERROR :" + DATA_5.ToString()); clsGrib2Control.GRIB2LOG_DATA.Append(Environment.NewLine);

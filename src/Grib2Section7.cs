@@ -10,7 +10,7 @@ namespace Grib2Tools
     [System.Runtime.InteropServices.ComVisible(false)]
     public class Grib2Section7
     {
-        public static int DEF_SESSION = 7;
+        public static int DEF_SECTION = 7;
         public static int ERROR_CODE = 0;
 
         public static int DATA_1_4;
@@ -46,7 +46,7 @@ namespace Grib2Tools
             long wTop = raf.Position;
             DATA_1_4 = GribNumbers.int4(raf);
             DATA_5 = GribNumbers.int1(raf);
-            if (DATA_5 != DEF_SESSION)
+            if (DATA_5 != DEF_SECTION)
             {
                 ERROR_CODE = -9900;
                 clsGrib2Control.GRIB2LOG_DATA.Append("[ SECTION 7 ] SECTION NUMBER ERROR :" + DATA_5.ToString()); clsGrib2Control.GRIB2LOG_DATA.Append(Environment.NewLine);

@@ -5,7 +5,7 @@ namespace Grib2Tools {
     [System.Runtime.InteropServices.ComVisible(false)]
     public class Grib2Section8 {
         // INITIAL VALUES
-        public static int DEF_SESSION = 8;
+        public static int DEF_SECTION = 8;
         public static int ERROR_CODE = 0;
 
         // VALUES
