@@ -45,9 +45,8 @@ namespace Grib2Tools {
             // of file without a marker returns false.
             while (raf.Position < raf.Length) {
                 // ReadByte returns -1 only at end of stream, which the loop condition already
-                // excludes, so the cast sees bytes 0-255; bytes at or above 128 turn negative and
-                // never equal '7'.
-                sbyte temp = (sbyte)raf.ReadByte(); length++;
+                // excludes, so temp holds a byte, 0-255.
+                int temp = raf.ReadByte(); length++;
                 if (temp == '7')
                     count++;
                 else

@@ -311,7 +311,7 @@ namespace Grib2Tools
 						{
 							clsGrib2Control.GRIB2LOG_DATA.Append("[ SECTION 8 ]");
 							clsGrib2Control.GRIB2LOG_DATA.Append(Environment.NewLine);
-							clsGrib2Control.GRIB2LOG_DATA.AppendFormat("   1 --   4: {0}", (7777));
+							clsGrib2Control.GRIB2LOG_DATA.AppendFormat("   1 --   4: {0}", 7777);
 							clsGrib2Control.GRIB2LOG_DATA.Append(Environment.NewLine);
 							wNextSec0 = true;
 							wNextSec2 = true;
@@ -580,7 +580,7 @@ namespace Grib2Tools
 					{
 						clsGrib2Control.GRIB2LOG_DATA.Append("[ SECTION 8 ]");
 						clsGrib2Control.GRIB2LOG_DATA.Append(Environment.NewLine);
-						clsGrib2Control.GRIB2LOG_DATA.AppendFormat("   1 --   4: {0}", (7777));
+						clsGrib2Control.GRIB2LOG_DATA.AppendFormat("   1 --   4: {0}", 7777);
 						clsGrib2Control.GRIB2LOG_DATA.Append(Environment.NewLine);
 						wNextSec0 = true;
 						wNextSec2 = true;
