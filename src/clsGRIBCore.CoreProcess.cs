@@ -718,7 +718,6 @@ namespace Grib2Tools
 		/// </summary>
 		public static void RunParallelGRIBCore(Func<int> action, string label)
 		{
-			int work = 0;
 			System.GC.Collect();
 
 			var CurrentDirectoryStr = Environment.CurrentDirectory;
@@ -728,8 +727,7 @@ namespace Grib2Tools
 
 			try
 			{
-				work = 0;
-				work = action();
+				action();
 			}
 			catch (AggregateException ex)
 			{
@@ -772,8 +770,6 @@ namespace Grib2Tools
 			//****** GRIB2 Data Write ******
 			if (aOutFlag == 0)
 				return 0;
-
-			string wWriteOutFile = aOutFile;
 
 			gWRITE_DATETIME_A = GET_Headers_StringData(clsGribDataType.GRIB_DATATYPE_NUMBER, false);
 
@@ -836,7 +832,7 @@ namespace Grib2Tools
 				// The write runs on its own thread but is joined at once, so this call blocks
 				// until it finishes. Exceptions thrown inside that thread are not caught by this
 				// handler.
-				var wThread = new System.Threading.Thread(() => Write_GRIB2_Data(wWriteOutFile));
+				var wThread = new System.Threading.Thread(() => Write_GRIB2_Data(aOutFile));
 				wThread.Start();
 				wThread.Join();
 			}
