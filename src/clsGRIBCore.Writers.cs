@@ -344,7 +344,7 @@ namespace Grib2Tools
             // Appends one line per latitude row to a per-latitude time-series CSV. The range
             // indices are stored in the shared GRIB2_*_IndexNo fields for Write_GRIB2_DataTM_TIME
             // to reuse. Returns -1 on failure, with ERROR_CODE 9120, 9100 or 9160.
-            int i, j, jj, kk;
+            int i, j;
             String aOutCSVFile = "";
 
             #region  緯度経度の始点終点のインデックスを求める
@@ -417,8 +417,6 @@ namespace Grib2Tools
                     i = i + 1;
                 }
 
-                jj = GRIB2_IdoE_IndexNo - GRIB2_IdoS_IndexNo + 1;
-                kk = GRIB2_KeidoE_IndexNo - GRIB2_KeidoS_IndexNo + 1;
             }
             catch (Exception)
             {
@@ -648,16 +646,7 @@ namespace Grib2Tools
             int i;
             Int32 aRetCode = 0;
 
-            int jj, kk;
-
             #region  緯度経度の始点終点のインデックスは求められている事が前提
-
-
-
-            jj = GRIB2_IdoE_IndexNo - GRIB2_IdoS_IndexNo + 1;
-            kk = GRIB2_KeidoE_IndexNo - GRIB2_KeidoS_IndexNo + 1;
-
-
             #endregion
 
             if (aOutFile.Trim() == "") return -1;
@@ -782,7 +771,7 @@ namespace Grib2Tools
             // Like Write_GRIB2_DataTM, but the indices are kept in locals and the CSVs go under
             // the directory of aOutFile. Returns -1 on failure, with ERROR_CODE 9150, 9100 or
             // 9160.
-            Int32 i, j, k, l, ii, jj, kk, x;
+            Int32 i, j, k, l, ii, x;
             String aOutCSVFile = "";
 
             #region  緯度経度の始点終点のインデックスを求める
@@ -853,8 +842,6 @@ namespace Grib2Tools
                     i = i + 1;
                 }
 
-                jj = k - j + 1;
-                kk = ii - l + 1;
             }
             catch (Exception)
             {
